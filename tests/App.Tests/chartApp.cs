@@ -52,7 +52,16 @@ namespace App.Tests
         /// </summary>
         public string[][] Get(string query)
         {
-            var html = factory.CreateClient().GetStringAsync($@"/chart/skhzb?{query}").Result;
+            return Rows(Html(query));
+        }
+
+        public string Html(string query)
+        {
+            return factory.CreateClient().GetStringAsync($@"/chart/skhzb?{query}").Result;
+        }
+
+        public static string[][] Rows(string html)
+        {
             return Regex.Matches(html, "<tr.*?</tr>").Select(tr => Regex.Matches(tr.Value, "<td[^>]*>(.*?)</td>").Select(td => td.Groups[1].Value).ToArray()).ToArray();
         }
 
