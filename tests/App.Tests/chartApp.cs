@@ -23,7 +23,6 @@ namespace App.Tests
             factory = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b
                 .UseSetting("ConnectionStrings:db", $@"Data Source={file}")
                 .UseSetting("wkey", "t1").UseSetting("payway1", payway1).UseSetting("payway2", payway2));
-            factory.CreateClient();
             Add(new Organ { id = "hq", wkey = "t1", name = "总部", parent = "" }, new Organ { id = "b1", wkey = "t1", name = "分校", parent = "hq" },
                 new FeeScale { id = 1, wkey = "t1", name = "学费", feenumber = "F001", product = "课程", price = 100 },
                 new FeeScale { id = 2, wkey = "t1", name = "书费", feenumber = "F002", product = "教材", price = 25.5 });
