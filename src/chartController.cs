@@ -17,20 +17,20 @@ namespace App.Controllers
         /// <returns></returns>
         public IActionResult skhzb()
         {
-            // Each enabled payment-method setting adds one column. byi must equal the number of
-            // cells in every row, because it is used as the colspan of the title and date rows.
-            Boolean byg = icommon.Setting("payway1", "true") == "true";
-            Boolean byh = icommon.Setting("payway2", "true") == "true";
+            // Each enabled payment-method setting adds one column. colspan, the span of the title
+            // and date rows, must equal the number of cells in every row.
+            Boolean showcash = icommon.Setting("payway1", "true") == "true";
+            Boolean showcard = icommon.Setting("payway2", "true") == "true";
             // 11 is the count of columns that are always present: serial number, fee number,
             // product, fee name, price, quantity, online, cash balance, bank transfer, total and
             // remarks.
-            int byi = 11;
-            if (byg) { byi++; }
-            if (byh) { byi++; }
+            int colspan = 11;
+            if (showcash) { colspan++; }
+            if (showcard) { colspan++; }
 
             var table = "";
             var title = $@"{WebUtility.HtmlEncode(Wlniao.i.Organ.GetFullName(icommon, organ))}收款汇总表";
-            table += $@"<tr><td colspan=""{byi}"" style=""font-weight:bolder;font-size:18pt;line-height:30pt;border:{borderStyle}"">{title}</td></tr>";
+            table += $@"<tr><td colspan=""{colspan}"" style=""font-weight:bolder;font-size:18pt;line-height:30pt;border:{borderStyle}"">{title}</td></tr>";
 
             var date = $@"日期：{start.ToString("yyyy-MM-dd")}";
             // The label depends on the span. A single day shows the full date. A range from start
@@ -59,7 +59,7 @@ namespace App.Controllers
                     }
                 }
             }
-            table += $@"<tr><td colspan=""{byi}"" style=""text-align:left;border:{borderStyle}"">&nbsp;{date}</td></tr>";
+            table += $@"<tr><td colspan=""{colspan}"" style=""text-align:left;border:{borderStyle}"">&nbsp;{date}</td></tr>";
 
             var thead = $@"<tr style=""""><td style=""font-weight:bolder;width:30pt;border:{borderStyle}"">序号</td>";
             thead += $@"<td style=""font-weight:bolder;width:58pt;border:{borderStyle}"">{icommon.GetLabel("feenumber", "缴费代码")}</td>";
@@ -69,11 +69,11 @@ namespace App.Controllers
             thead += $@"<td style=""font-weight:bolder;width:52pt;border:{borderStyle}"">销售数量</td>";
             // The optional header cells must be added in the same order as the optional cells in
             // the data, totals and footer rows, or the columns will shift.
-            if (byg)
+            if (showcash)
             {
                 thead += $@"<td style=""font-weight:bolder;width:58pt;border:{borderStyle}"">现金</td>";
             }
-            if (byh)
+            if (showcard)
             {
                 thead += $@"<td style=""font-weight:bolder;width:58pt;border:{borderStyle}"">刷卡</td>";
             }
@@ -133,14 +133,14 @@ namespace App.Controllers
                 // Whole quantities drop their decimals, so 3.00 shows as 3, while 2.50 stays as
                 // 2.50.
                 tr += $@"<td style=""border:{borderStyle}"">{detaillist.Sum(a => a.count).ToString("F2").Replace(".00", "")}</td>";
-                if (byg)
+                if (showcash)
                 {
                     // Every amount column sums amount minus discount. Payway 1 is cash, 2 is card,
                     // 3 and 4 share the online column, 6 is cash balance and 5 is bank transfer.
                     // Note that the cash balance column comes before the bank transfer column.
                     tr += $@"<td style=""text-align:right;border:{borderStyle}"">{detaillist.Where(a => a.payway == 1).Sum(a => a.amount - a.discount).ToString("F2")}</td>";
                 }
-                if (byh)
+                if (showcard)
                 {
                     tr += $@"<td style=""text-align:right;border:{borderStyle}"">{detaillist.Where(a => a.payway == 2).Sum(a => a.amount - a.discount).ToString("F2")}</td>";
                 }
@@ -197,11 +197,11 @@ namespace App.Controllers
                 tr += $@"<td style=""border:{borderStyle}"">{WebUtility.HtmlEncode(fs.name)} 退费</td>";
                 tr += $@"<td style=""text-align:right;border:{borderStyle}"">{(fs.price > 0 ? fs.price.ToString("F2") : "")}</td>";
                 tr += $@"<td style=""border:{borderStyle}"">{refundcount.ToString("F2").Replace(".00", "")}</td>";
-                if (byg)
+                if (showcash)
                 {
                     tr += $@"<td style=""text-align:right;border:{borderStyle}""></td>";
                 }
-                if (byh)
+                if (showcard)
                 {
                     tr += $@"<td style=""text-align:right;border:{borderStyle}""></td>";
                 }
@@ -229,11 +229,11 @@ namespace App.Controllers
                 tr += $@"<td style=""{ summarStyle }border:{borderStyle}""></td>";
                 // This is the net quantity: units sold plus the negative refund counts.
                 tr += $@"<td style=""{ summarStyle }border:{borderStyle}"">{(list.Sum(a => a.count) + refundamount).ToString("F2").Replace(".00", "")}</td>";
-                if (byg)
+                if (showcash)
                 {
                     tr += $@"<td style=""{ summarStyle }text-align:right;border:{borderStyle}"">{list.Where(a => a.payway == 1).Sum(a => a.amount - a.discount).ToString("F2")}</td>";
                 }
-                if (byh)
+                if (showcard)
                 {
                     tr += $@"<td style=""{ summarStyle }text-align:right;border:{borderStyle}"">{list.Where(a => a.payway == 2).Sum(a => a.amount - a.discount).ToString("F2")}</td>";
                 }
@@ -252,7 +252,7 @@ namespace App.Controllers
 
 
             // The signature row has no borders. Its cell count, including the optional cells, must
-            // match byi so that the preparer, reviewer and finance labels line up under fixed
+            // match colspan so that the preparer, reviewer and finance labels line up under fixed
             // columns.
             string tf = @"<tr>";
             tf += @"<td style=""border:0""></td>";
@@ -260,11 +260,11 @@ namespace App.Controllers
             tf += @"<td style=""border:0;text-align:left;"">制表：</td>";
             tf += @"<td style=""border:0""></td>";
             tf += @"<td style=""border:0""></td>";
-            if (byg)
+            if (showcash)
             {
                 tf += @"<td style=""border:0""></td>";
             }
-            if (byh)
+            if (showcard)
             {
                 tf += @"<td style=""border:0""></td>";
             }
