@@ -165,7 +165,7 @@ namespace App.Controllers
             {
                 refund_id = refund_id.Where(a => a.organ == organ);
             }
-            double refundamount = 0, refundcashamount = 0, refundonlineamount = 0;
+            double refundcountamount = 0, refundcashamount = 0, refundonlineamount = 0;
             var refund = refund_id.ToList();
             foreach (var feescale in refund.OrderBy(a => a.feescale).Select(a => a.feescale).Distinct())
             {
@@ -184,9 +184,9 @@ namespace App.Controllers
                 // go in the bank transfer column. The cash, card and online cells stay blank.
                 var refundcash = 0 - detaillist.Where(a => a.payway == 0).Sum(a => a.amount);
                 var refundonline = 0 - detaillist.Where(a => a.payway == 1).Sum(a => a.amount);
-                // The refundamount total accumulates quantities, not money. The totals row adds it
+                // refundcountamount totals the refunded quantities. The totals row adds it
                 // to the sold count.
-                refundamount += refundcount;
+                refundcountamount += refundcount;
                 refundcashamount += refundcash;
                 refundonlineamount += refundonline;
 
@@ -228,7 +228,7 @@ namespace App.Controllers
                 tr += $@"<td style=""{ summarStyle }border:{borderStyle}"">合计</td>";
                 tr += $@"<td style=""{ summarStyle }border:{borderStyle}""></td>";
                 // This is the net quantity: units sold plus the negative refund counts.
-                tr += $@"<td style=""{ summarStyle }border:{borderStyle}"">{(list.Sum(a => a.count) + refundamount).ToString("F2").Replace(".00", "")}</td>";
+                tr += $@"<td style=""{ summarStyle }border:{borderStyle}"">{(list.Sum(a => a.count) + refundcountamount).ToString("F2").Replace(".00", "")}</td>";
                 if (showcash)
                 {
                     tr += $@"<td style=""{ summarStyle }text-align:right;border:{borderStyle}"">{list.Where(a => a.payway == 1).Sum(a => a.amount - a.discount).ToString("F2")}</td>";
